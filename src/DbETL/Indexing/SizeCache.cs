@@ -1,0 +1,16 @@
+internal static partial class SizeCache<Key, Value>
+    where Key : IndexKey, new()
+    where Value : Settings, new()
+{
+    private static int keyByteCount = -1;
+    private static int valueByteCount = -1;
+    private static int itemByteCount = -1;
+
+    public static int GetTotalSize()
+    {
+        if (itemByteCount == -1)
+            itemByteCount = KeyByteCount() + ValueByteCount();
+
+        return itemByteCount;
+    }
+}

@@ -13,4 +13,20 @@ internal static partial class SizeCache<Key, Value>
 
         return itemByteCount;
     }
+
+    public static int KeyByteCount()
+    {
+        if (keyByteCount == -1)
+            keyByteCount = new Key().SerializedSize();
+
+        return keyByteCount;
+    }
+
+    public static int ValueByteCount()
+    {
+        if (valueByteCount == -1)
+            valueByteCount = new Value().SerializedSize();
+
+        return valueByteCount;
+    }
 }

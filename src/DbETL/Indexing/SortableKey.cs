@@ -12,4 +12,19 @@ internal sealed partial class SortableKey : IComparable<IndexKey>, IndexKey
     {
         return Sequence.CompareTo(((SortableKey)other).Sequence);
     }
+
+    public int SerializedSize()
+    {
+        return 8;
+    }
+
+    public byte[] ToBytes()
+    {
+        return BitConverter.GetBytes(Sequence);
+    }
+
+    public void FromBytes(byte[] bytes_)
+    {
+        Sequence = BitConverter.ToInt64(bytes_, 0);
+    }
 }

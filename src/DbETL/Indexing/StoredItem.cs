@@ -57,6 +57,14 @@ public sealed partial class StoredItem<Key, Value> : IComparable<StoredItem<Key,
         return SizeCache<Key, Value>.ValueByteCount();
     }
 
+    public byte[] Serialize()
+    {
+        byte[] bytes = new byte[RecordSize()];
+        Buffer.BlockCopy(GetKey().ToBytes(), 0, bytes, 0, KeySize());
+        Buffer.BlockCopy(GetValue().ToBytes(), 0, bytes, KeySize(), ValueSize());
+        return bytes;
+    }
+
     public void Deserialize(byte[] bytes_)
     {
         byte[] keyBytes = new byte[KeySize()];

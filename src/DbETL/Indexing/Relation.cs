@@ -1,0 +1,6 @@
+internal enum Relation
+{
+    Equal,
+    GreaterThan,
+    LessThan
+}

@@ -1,0 +1,6 @@
+public interface Settings
+{
+    int SerializedSize();
+    byte[] ToBytes();
+    void FromBytes(byte[] bytes_);
+}

@@ -31,13 +31,13 @@ public sealed class BlockHeader
         return String.Format(structure, Offset, Length, Position, Created, Modified);
     }
 
-    private void PutLongs(long value_, ref byte[] into_, int offset_)
+    private void PutLong(long value_, ref byte[] into_, int offset_)
     {
         byte[] converted = BitConverter.GetBytes(value_);
         converted.CopyTo(into_, offset_);
     }
 
-    private long GetLongs(ref byte[] from_, int offset_)
+    private long GetLong(ref byte[] from_, int offset_)
     {
         return BitConverter.ToInt64(from_, offset_);
     }
@@ -45,21 +45,21 @@ public sealed class BlockHeader
     public byte[] Serialize()
     {
         byte[] bytes = new byte[SerializedSize()];
-        PutLongs(Offset, ref bytes, 0);
-        PutLongs(Length, ref bytes, 8);
-        PutLongs(Position, ref bytes, 16);
-        PutLongs(Created, ref bytes, 24);
-        PutLongs(Modified, ref bytes, 32);
+        PutLong(Offset, ref bytes, 0);
+        PutLong(Length, ref bytes, 8);
+        PutLong(Position, ref bytes, 16);
+        PutLong(Created, ref bytes, 24);
+        PutLong(Modified, ref bytes, 32);
         return bytes;
     }
 
     public void Deserialize(byte[] bytes)
     {
-        Offset = GetLongs(ref bytes, 0);
-        Length = GetLongs(ref bytes, 8);
-        Position = GetLongs(ref bytes, 16);
-        Created = GetLongs(ref bytes, 24);
-        Modified = GetLongs(ref bytes, 32);
+        Offset = GetLong(ref bytes, 0);
+        Length = GetLong(ref bytes, 8);
+        Position = GetLong(ref bytes, 16);
+        Created = GetLong(ref bytes, 24);
+        Modified = GetLong(ref bytes, 32);
     }
 
 }

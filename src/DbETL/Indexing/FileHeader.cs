@@ -11,7 +11,7 @@ internal sealed partial class FileHeader
     internal FileHeader(FileStream stream_)
     {
         stream = stream_;
-        if (!Seek())
+        if (!Load())
         {
             SetVersion(1);
             SetUpdatePosition(-1);
@@ -25,7 +25,7 @@ internal sealed partial class FileHeader
         return 24;//3x8 longs
     }
 
-    public bool Seek()
+    public bool Load()
     {
         if (stream.Length < HeaderSize())
             return false;

@@ -108,9 +108,9 @@ public sealed class RecordFile<Key, Value> : IDisposable
             if (sizeOfRead != StoredItem<Key, Value>.RecordSize())
                 throw new ArgumentOutOfRangeException();
 
-            StoredItem<Key, Value> resultKey = new StoredItem<Key, Value>();
-            resultKey.Deserialize(resultBytes);
-            getMany[i] = resultKey;
+            StoredItem<Key, Value> resultItem = new StoredItem<Key, Value>();
+            resultItem.Deserialize(resultBytes);
+            getMany[i] = resultItem;
 
         }
 
@@ -121,9 +121,9 @@ public sealed class RecordFile<Key, Value> : IDisposable
     {
         long addCount = 0;
         stream.Seek(0, SeekOrigin.End);
-        foreach (StoredItem<Key, Value> nItem_ in addMany_)
+        foreach (StoredItem<Key, Value> nItem in addMany_)
         {
-            byte[] nByte = nItem_.Serialize();
+            byte[] nByte = nItem.Serialize();
             stream.Write(nByte, 0, StoredItem<Key, Value>.RecordSize());
             ++addCount;
         }
@@ -132,10 +132,10 @@ public sealed class RecordFile<Key, Value> : IDisposable
 
     }
 
-    public void AppendItem(StoredItem<Key, Value> addMany_)
+    public void AppendItem(StoredItem<Key, Value> item_)
     {
         StoredItem<Key, Value>[] singleAdd = new StoredItem<Key, Value>[1];
-        singleAdd[0] = addMany_;
+        singleAdd[0] = item_;
         Append(singleAdd);
     }
 

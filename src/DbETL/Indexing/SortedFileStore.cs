@@ -99,7 +99,7 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         long newPosition = 0;
         long existingCount = existingIdx_.Length;
         long newCount = newIdx_.Length;
-        Queue<StoredItem<Key, Value>> ReturnQueue = new Queue<StoredItem<Key, Value>>();
+        Queue<StoredItem<Key, Value>> returnQueue = new Queue<StoredItem<Key, Value>>();
 
         while (existingCount > 0 || newCount > 0)
         {
@@ -158,17 +158,17 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
                     }
                 }
             }
-            ReturnQueue.Enqueue(win);
+            returnQueue.Enqueue(win);
         }
-        return ReturnQueue.ToArray();
+        return returnQueue.ToArray();
 
     }
 
-    public void Add(StoredItem<Key, Value> newMap_)
+    public void Add(StoredItem<Key, Value> newItem_)
     {
-        var newIndex_ = new StoredItem<Key, Value>[1];
-        newIndex_[0] = newMap_;
-        AddRange(newIndex_);
+        var newIndex = new StoredItem<Key, Value>[1];
+        newIndex[0] = newItem_;
+        AddRange(newIndex);
     }
 
     public void AddRange(StoredItem<Key, Value>[] newIndex_)
@@ -176,24 +176,24 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         if (newIndex_.Length == 0)
             return;
 
-        StoredItem<Key, Value>[] newEntries_ = Sorter(newIndex_);
+        StoredItem<Key, Value>[] newEntries = Sorter(newIndex_);
 
-        if (!IsUnique(newEntries_))
+        if (!IsUnique(newEntries))
             throw new ArgumentException();
 
         StoredItem<Key, Value>[] finalNewEntries;
 
 
-        long compareKeysIndex = FindFirstByKey(newEntries_[0].GetKey(), Relation.GreaterThan);
+        long compareKeysIndex = FindFirstByKey(newEntries[0].GetKey(), Relation.GreaterThan);
 
         if (compareKeysIndex != -1)
         {
-            StoredItem<Key, Value>[] existingEntries_ = indexAllLog.ReadItems(compareKeysIndex, indexAllLog.Count() - compareKeysIndex);
-            finalNewEntries = Combine(existingEntries_, newEntries_);
+            StoredItem<Key, Value>[] existingEntries = indexAllLog.ReadItems(compareKeysIndex, indexAllLog.Count() - compareKeysIndex);
+            finalNewEntries = Combine(existingEntries, newEntries);
         }
         else
         {
-            finalNewEntries = newEntries_;
+            finalNewEntries = newEntries;
         }
 
         RecordFile<Key, Value> source = TempUpdate(compareKeysIndex, finalNewEntries);
@@ -343,12 +343,12 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         if (position == -1)
             return;
 
-        StoredItem<Key, Value>[] newIndex_ = new StoredItem<Key, Value>[0];
+        StoredItem<Key, Value>[] newIndex = new StoredItem<Key, Value>[0];
 
         if ((position + 1) <= indexAllLog.LastIndex())
-            newIndex_ = indexAllLog.ReadItems((position + 1), indexAllLog.Count() - (position + 1));
+            newIndex = indexAllLog.ReadItems((position + 1), indexAllLog.Count() - (position + 1));
 
-        var source = TempUpdate(position, newIndex_);
+        var source = TempUpdate(position, newIndex);
         JoinIndexFiles(source);
         source.Close();
         source.Delete();
@@ -380,12 +380,12 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         if (position == -1)
             return;
 
-        StoredItem<Key, Value>[] newIndex_ = new StoredItem<Key, Value>[0];
+        StoredItem<Key, Value>[] newIndex = new StoredItem<Key, Value>[0];
 
         if ((position + 1) <= indexAllLog.LastIndex())
-            newIndex_ = indexAllLog.ReadItems((position + 1), indexAllLog.Count() - (position + 1));
+            newIndex = indexAllLog.ReadItems((position + 1), indexAllLog.Count() - (position + 1));
 
-        var source = TempUpdate(0, newIndex_);
+        var source = TempUpdate(0, newIndex);
         JoinIndexFiles(source);
 
         source.Close();
@@ -403,12 +403,12 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         if (beginPosition == -1 || endPosition == -1)
             return;
 
-        StoredItem<Key, Value>[] newIndex_ = new StoredItem<Key, Value>[0];
+        StoredItem<Key, Value>[] newIndex = new StoredItem<Key, Value>[0];
 
         if ((endPosition + 1) <= indexAllLog.LastIndex())
-            newIndex_ = indexAllLog.ReadItems((endPosition + 1), indexAllLog.Count() - (endPosition + 1));
+            newIndex = indexAllLog.ReadItems((endPosition + 1), indexAllLog.Count() - (endPosition + 1));
 
-        var source = TempUpdate(beginPosition, newIndex_);
+        var source = TempUpdate(beginPosition, newIndex);
         JoinIndexFiles(source);
 
         source.Close();

@@ -20,32 +20,26 @@ internal sealed class BlockStats : Settings
     public byte[] ToBytes()
     {
         byte[] headerStructure = new byte[SerializedSize()];
-        byte[] offsetB = BitConverter.GetBytes(Offset);
-        System.Buffer.BlockCopy(offsetB, 0, headerStructure, 0, 8);
+        Buffer.BlockCopy(BitConverter.GetBytes(Offset), 0, headerStructure, 0, 8);
 
-        byte[] lengthB = BitConverter.GetBytes(Length);
-        System.Buffer.BlockCopy(lengthB, 0, headerStructure, 8, 8);
+        Buffer.BlockCopy(BitConverter.GetBytes(Length), 0, headerStructure, 8, 8);
 
-        byte[] positionB = BitConverter.GetBytes(Position);
-        System.Buffer.BlockCopy(positionB, 0, headerStructure, 16, 8);
+        Buffer.BlockCopy(BitConverter.GetBytes(Position), 0, headerStructure, 16, 8);
 
-        byte[] createdB = BitConverter.GetBytes(Created);
-        System.Buffer.BlockCopy(createdB, 0, headerStructure, 24, 8);
+        Buffer.BlockCopy(BitConverter.GetBytes(Created), 0, headerStructure, 24, 8);
 
-        byte[] modifiedB = BitConverter.GetBytes(Modified);
-        System.Buffer.BlockCopy(modifiedB, 0, headerStructure, 32, 8);
+        Buffer.BlockCopy(BitConverter.GetBytes(Modified), 0, headerStructure, 32, 8);
 
         return headerStructure;
     }
 
     public void FromBytes(byte[] byteStructure_)
     {
-        byte[] byteS = byteStructure_;
-        Offset = BitConverter.ToInt64(byteS, 0);
-        Length = BitConverter.ToInt64(byteS, 8);
-        Position = BitConverter.ToInt64(byteS, 16);
-        Created = BitConverter.ToInt64(byteS, 24);
-        Modified = BitConverter.ToInt64(byteS, 32);
+        Offset = BitConverter.ToInt64(byteStructure_, 0);
+        Length = BitConverter.ToInt64(byteStructure_, 8);
+        Position = BitConverter.ToInt64(byteStructure_, 16);
+        Created = BitConverter.ToInt64(byteStructure_, 24);
+        Modified = BitConverter.ToInt64(byteStructure_, 32);
     }
 
     public override string ToString()

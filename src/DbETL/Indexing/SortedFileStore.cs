@@ -262,8 +262,7 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
 
         if ((beginPosition != -1) && (endPosition != -1))
         {
-            StoredItem<Key, Value>[] returnSet = indexAllLog.ReadItems(beginPosition, (endPosition - beginPosition) + 1);
-            return returnSet;
+            return indexAllLog.ReadItems(beginPosition, (endPosition - beginPosition) + 1);
         }
 
         return new StoredItem<Key, Value>[0];
@@ -275,8 +274,7 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         if (beginPosition != -1)
         {
 
-            StoredItem<Key, Value>[] returnSet = indexAllLog.ReadItems(beginPosition, indexAllLog.Count() - beginPosition);
-            return returnSet;
+            return indexAllLog.ReadItems(beginPosition, indexAllLog.Count() - beginPosition);
         }
         return new StoredItem<Key, Value>[0];
     }
@@ -286,8 +284,7 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         long endPosition = FindFirstByKey(key_, Relation.LessThan);
         if (endPosition != -1)
         {
-            StoredItem<Key, Value>[] returnSet = indexAllLog.ReadItems(0, endPosition + 1);
-            return returnSet;
+            return indexAllLog.ReadItems(0, endPosition + 1);
         }
         return new StoredItem<Key, Value>[0];
     }
@@ -307,8 +304,7 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
 
         if ((beginPosition != -1) && (endPosition != -1))
         {
-            long count = (endPosition - beginPosition) + 1;
-            return count;
+            return (endPosition - beginPosition) + 1;
         }
 
         return 0;
@@ -319,8 +315,7 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         long beginPosition = FindFirstByKey(key_, Relation.GreaterThan);
         if (beginPosition != -1)
         {
-            long count = indexAllLog.Count() - beginPosition;
-            return count;
+            return indexAllLog.Count() - beginPosition;
         }
         return 0;
     }
@@ -330,8 +325,7 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
         long endPosition = FindFirstByKey(key_, Relation.LessThan);
         if (endPosition != -1)
         {
-            long count = endPosition + 1;
-            return count;
+            return endPosition + 1;
         }
         return 0;
     }
@@ -456,7 +450,7 @@ public sealed partial class SortedFileStore<Key, Value> : IDisposable
                 return false;
 
             size_ = (size_ / 2) + (size_ % 2);
-            if (((middle_ - (size_)) >= 0))
+            if (middle_ - size_ >= 0)
             {
                 done = true;
                 begin_ = middle_;
